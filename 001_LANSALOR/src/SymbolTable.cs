@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Microsoft.FSharp.Core;
+
+namespace LANSALOR
+
+{
+    [Serializable]
+
+    public class SymbolTable
+
+    {
+
+        public Dictionary<int, string> table;
+
+        public Dictionary<string, int> inverse_table;
+
+
+
+        public SymbolTable()
+
+        {
+
+            table = new Dictionary<int, string>();
+
+            inverse_table = new Dictionary<string, int>();
+
+        }
+
+
+
+        public FSharpOption<string> get(int i)
+
+        {
+
+            string value;
+
+            bool isGood = table.TryGetValue(i, out value);
+
+            if (isGood)
+
+                return FSharpOption<string>.Some(value);
+
+
+
+            // A null FSharpOption is how F# represents None, so callers test for null rather than
+            // reading Value.
+            return null;
+
+        }
+
+
+
+        public FSharpOption<int> inverse_get(string i)
+
+        {
+
+            int value;
+
+            bool isGood = inverse_table.TryGetValue(i, out value);
+
+            // Stored values are id + 1, so one is taken off here. add and remove undo the same
+            // offset and must stay in step with it.
+            if (isGood)
+
+                return FSharpOption<int>.Some(value - 1);
+
+
+
+            return null;
+
+        }
+
+
+
+        public int add(string elem)
+
+        {
+
+            int value;
+
+            bool isGood = inverse_table.TryGetValue(elem, out value);
+
+            if (isGood)
+
+                return value - 1;
+
+
+
+            // The new id is the current count. After a remove, that id can already be taken, and
+            // then Dictionary.Add throws.
+            table.Add(table.Count, elem);
+
+            // inverse_table stores id + 1, so this runs after the table.Add and reads the
+            // already-incremented count. For a fresh table, "a" goes in as table[0] and
+            // inverse_table["a"] = 1.
+            inverse_table.Add(elem, table.Count);
+
+
+
+            return table.Count - 1;
+
+        }
+
+
+
+        public void remove(string elem)
+
+        {
+
+            int i;
+
+            bool isGood = inverse_table.TryGetValue(elem, out i);
+
+            if (isGood)
+
+            {
+
+                var trash = inverse_table.Remove(elem);
+
+                trash = table.Remove(i - 1);
+
+            }
+
+        }
+
+        public override string ToString()
+
+        {
+
+            var buffer = new System.Text.StringBuilder("[ ");
+
+
+
+            foreach (var elem in table)
+
+                buffer.Append("( " + elem.Key.ToString() + " , " + elem.Value.ToString() + " )");
+
+
+
+            buffer.Append(" ]");
+
+
+
+            return buffer.ToString();
+
+        }
+
+    }
+
+}
+
+
+namespace SymbolLookup
+{
+    internal static class Lookups
+    {
+        [Serializable]
+        internal class InverseLookupFunction : FSharpFunc<string, string>
+        {
+            public LANSALOR.SymbolTable Symbols;
+
+            internal InverseLookupFunction(LANSALOR.SymbolTable s)
+            {
+                this.Symbols = s;
+            }
+
+            public override string Invoke(string ide)
+            {
+                var v2 = Symbols.inverse_get(ide);
+
+                // Casting to object makes this a plain reference check for None. An unknown symbol
+                // turns into the text "-1".
+                if ((object)v2 == null)
+                    return "-1";
+
+                int v3 = v2.Value;
+
+                return (v3).ToString();
+            }
+        }
+    }
+}

@@ -1,0 +1,629 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.Text;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Text;
+namespace LANSALOR
+{
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public partial class Model
+    {
+        internal Rule[] _rules;
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
+        public Rule[] rules
+        {
+            get
+            {
+                return _rules;
+            }
+        }
+        public Compartment term;
+        internal SymbolTable _symbols;
+        [CompilationMapping(SourceConstructFlags.Field, 2)]
+        public SymbolTable symbols
+        {
+            get
+            {
+                return _symbols;
+            }
+        }
+        internal FSharpSet<Int32> _variables;
+        [CompilationMapping(SourceConstructFlags.Field, 3)]
+        public FSharpSet<Int32> variables
+        {
+            get
+            {
+                return _variables;
+            }
+        }
+        internal Pattern[] _patterns;
+        [CompilationMapping(SourceConstructFlags.Field, 4)]
+        public Pattern[] patterns
+        {
+            get
+            {
+                return _patterns;
+            }
+        }
+        internal FSharpSet<Int32> _exclude;
+        [CompilationMapping(SourceConstructFlags.Field, 5)]
+        public FSharpSet<Int32> exclude
+        {
+            get
+            {
+                return _exclude;
+            }
+        }
+        public Model(Rule[] r, Pattern[] p, Compartment t, SymbolTable s, FSharpSet<Int32> vars, FSharpSet<String> exclude)
+        {
+            // Turns excluded names into variable ids through s.vtci; names absent from that map
+            // are dropped without error.
+            FSharpSet<Int32> patExclude = SetModule.Map<FSharpOption<Int32>, Int32>(
+                FSharpFunc<FSharpOption<Int32>, Int32>.FromConverter(o => o.Value),
+                SetModule.Filter<FSharpOption<Int32>>(
+                    FSharpFunc<FSharpOption<Int32>, bool>.FromConverter(o => o != null),
+                    SetModule.Map<String, FSharpOption<Int32>>(
+                        FSharpFunc<String, FSharpOption<Int32>>.FromConverter(str => MapModule.TryFind(str, s.vtci)),
+                        exclude)));
+            this._rules = r;
+            this.term = t;
+            this._symbols = s;
+            this._variables = vars;
+            this._patterns = p;
+            this._exclude = patExclude;
+            // Fields are set before the check, but the check only reads the rule array, so a bad
+            // rule still throws and no instance is returned.
+            if (checkForWellFormedRules(this._rules))
+            {
+            }
+            else
+            {
+                throw new Exception("Not Well Formed Rules !");
+            }
+        }
+        /// <summary>
+        /// True only if every rule passes isWellFormedRule; an empty array counts as well formed.
+        /// </summary>
+        public static bool checkForWellFormedRules(Rule[] rs)
+        {
+            return ArrayModule.ForAll<Rule>(FSharpFunc<Rule, bool>.FromConverter(r => Model.isWellFormedRule(r)), rs);
+        }
+        public override string ToString()
+        {
+            StringBuilder cs = new StringBuilder();
+            for (int i = 0; i < _rules.Length; i = i + 1)
+            {
+                Rule r = _rules[i];
+                cs.Append("\n" + r.ToString());
+            }
+            StringBuilder pat = new StringBuilder();
+            for (int i = 0; i < _patterns.Length; i = i + 1)
+            {
+                Pattern r = _patterns[i];
+                pat.Append("\n" + r.ToString());
+            }
+            // The header text is printed exactly as written here; other code may match on this
+            // output.
+            return "LANSALOR Model\n" + "----RLES :" + cs.ToString() + "\n" + "----TERM :\n" + term.ToString() + "\n" + "----SYMBOLS :\n" + symbols.ToString() + "\n" + "----PATTERN :\n" + pat.ToString();
+        }
+    }
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public partial class bindings
+    {
+        public FSharpOption<Node>[] bind;
+        public bindings(int size)
+        {
+            bind = ArrayModule.Create<FSharpOption<Node>>(size, null);
+        }
+        /// <summary>
+        /// Each slot is converted by optionToNode; the array created first is replaced by the
+        /// converted one.
+        /// </summary>
+        public bindings(FSharpOption<FSharpList<Int32>>[] l)
+        {
+            bind = ArrayModule.Create<FSharpOption<Node>>(l.Length, null);
+            FSharpOption<Node>[] converted = new FSharpOption<Node>[l.Length];
+            for (int i = 0; i < l.Length; i = i + 1)
+            {
+                converted[i] = bindings.optionToNode(l[i]);
+            }
+            this.bind = converted;
+        }
+        public int Length
+        {
+            get
+            {
+                return bind.Length;
+            }
+        }
+        public FSharpOption<Node> this [int i]
+        {
+            get
+            {
+                // Only the upper bound is checked; a negative index reaches the array and throws
+                // IndexOutOfRangeException instead of this message.
+                if (i < bind.Length)
+                {
+                    return bind[i];
+                }
+                else
+                {
+                    throw new Exception("Try to get a not know identifier");
+                }
+            }
+            set
+            {
+                if (i < bind.Length)
+                {
+                    FSharpOption<Node>[] arg0 = bind;
+                    arg0[i] = value;
+                }
+                else
+                {
+                    throw new Exception("Try to set a not know identifier");
+                }
+            }
+        }
+        public bool isEmpty
+        {
+            get
+            {
+                // True when no slot is bound, and also for a zero-length vector.
+                return ArrayModule.ForAll<FSharpOption<Node>>(FSharpFunc<FSharpOption<Node>, bool>.FromConverter(r => r == null), bind);
+            }
+        }
+        /// <summary>
+        /// Merges two binding vectors of the same variables. A slot bound in both must hold equal
+        /// nodes, otherwise None is returned. Example: b1 = [Some a, None], b2 = [None, Some c]
+        /// gives [Some a, Some c]; b1 = [Some a], b2 = [Some c] gives None.
+        /// </summary>
+        public static FSharpOption<bindings> mergeBindings(bindings b1, bindings b2)
+        {
+            // Set on the first slot that both inputs bind to different nodes; once set, later
+            // slots are skipped and the merge yields None.
+            FSharpRef<bool> test = new FSharpRef<bool>(false);
+            // Sized from b1 but its array is replaced on the next line, so the result always has
+            // b2's length; b1 longer than b2 makes the indexer throw.
+            bindings res = new bindings(b1.Length);
+            // The result starts as a copy of b2, so every slot bound only in b2 is kept; slots
+            // bound in b1 are filled in below.
+            res.bind = (FSharpOption<Node>[])b2.bind.Clone();
+            for (int index = 0; index <= b1.Length - 1; index = index + 1)
+            {
+                bool hasValue;
+                if (!test.contents)
+                {
+                    hasValue = !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Node>>(b1[index], null);
+                }
+                else
+                {
+                    hasValue = false;
+                }
+                if (hasValue)
+                {
+                    if (b2[index] == null)
+                    {
+                        res[index] = b1[index];
+                    }
+                    else if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Node>>(b2[index], b1[index]))
+                    {
+                    }
+                    else
+                    {
+                        test.contents = true;
+                    }
+                }
+            }
+            if (test.contents)
+            {
+                return null;
+            }
+            else
+            {
+                return FSharpOption<bindings>.Some(res);
+            }
+        }
+        /// <summary>
+        /// Merges all vectors in bl into one under the same rule as mergeBindings: a slot may be
+        /// bound by several vectors only to equal nodes. An empty array gives an all-None vector of
+        /// the given size; otherwise size is not used and the length of bl[0] applies.
+        /// </summary>
+        public static FSharpOption<bindings> mergeArrayOfBindings(bindings[] bl, int size)
+        {
+            if (bl.Length == 0)
+            {
+                return FSharpOption<bindings>.Some(new bindings(size));
+            }
+            else
+            {
+                FSharpRef<bool> test = new FSharpRef<bool>(false);
+                int length_bindings = bl[0].Length;
+                bindings res = new bindings(length_bindings);
+                // bl[0] is the starting point; bl[1..] are folded into it slot by slot, so a slot
+                // left None by bl[0] takes the first later binding found.
+                res.bind = (FSharpOption<Node>[])bl[0].bind.Clone();
+                for (int index = 0; index <= length_bindings - 1; index = index + 1)
+                {
+                    for (int i = 1; i < bl.Length; i = i + 1)
+                    {
+                        bool hasValue;
+                        if (!test.contents)
+                        {
+                            hasValue = !LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Node>>(bl[i][index], null);
+                        }
+                        else
+                        {
+                            hasValue = false;
+                        }
+                        if (hasValue)
+                        {
+                            if (res[index] == null)
+                            {
+                                res[index] = bl[i][index];
+                            }
+                            else if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<FSharpOption<Node>>(res[index], bl[i][index]))
+                            {
+                                // Equal bindings agree; move on to the next vector for the same
+                                // slot.
+                                continue;
+                            }
+                            else
+                            {
+                                // Conflict: stops further checks and makes the whole merge None.
+                                test.contents = true;
+                            }
+                        }
+                    }
+                }
+                if (test.contents)
+                {
+                    return null;
+                }
+                else
+                {
+                    return FSharpOption<bindings>.Some(res);
+                }
+            }
+        }
+        /// <summary>
+        /// Folds the lists pairwise through mergeBindingsList from left to right. Zero lists give
+        /// None rather than an empty list; once a step gives None, every later step stays None.
+        /// </summary>
+        public static FSharpOption<FSharpList<bindings>> mergeArrayOfBindingsList(FSharpList<bindings>[] bla)
+        {
+            int nb = bla.Length;
+            switch (nb)
+            {
+                case 0:
+                    return null;
+                case 1:
+                    return FSharpOption<FSharpList<bindings>>.Some(bla[0]);
+                default:
+                {
+                    FSharpOption<FSharpList<bindings>> final = FSharpOption<FSharpList<bindings>>.Some(bla[0]);
+                    for (int index = 1; index <= nb - 1; index = index + 1)
+                    {
+                        FSharpOption<FSharpList<bindings>> next;
+                        if (final != null)
+                        {
+                            FSharpList<bindings> y = final.Value;
+                            FSharpOption<FSharpList<bindings>> merged = mergeBindingsList(y, bla[index]);
+                            if (merged != null)
+                            {
+                                next = FSharpOption<FSharpList<bindings>>.Some(merged.Value);
+                            }
+                            else
+                            {
+                                next = null;
+                            }
+                        }
+                        else
+                        {
+                            next = null;
+                        }
+                        final = next;
+                    }
+                    return final;
+                }
+            }
+        }
+        public override string ToString()
+        {
+            StringBuilder str = new StringBuilder("[");
+            for (int i = 0; i < bind.Length; i = i + 1)
+            {
+                bindings.appendBinding(str, i, bind[i]);
+            }
+            return str.Append("]").ToString();
+        }
+    }
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public class Pattern
+    {
+        internal String _name;
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
+        public String name
+        {
+            get
+            {
+                return _name;
+            }
+        }
+        internal Compartment _p;
+        [CompilationMapping(SourceConstructFlags.Field, 1)]
+        public Compartment p
+        {
+            get
+            {
+                return _p;
+            }
+        }
+        internal String _rateFunctionSource;
+        [CompilationMapping(SourceConstructFlags.Field, 2)]
+        public String rate_function_source
+        {
+            get
+            {
+                return _rateFunctionSource;
+            }
+        }
+        public Pattern(Compartment p, String name, String src)
+        {
+            // An empty rate source becomes "1", so a pattern with no rate function gets a constant
+            // rate; a null source throws here.
+            String src_ = (src.Length == 0) ? ("1") : (src);
+            this._name = name;
+            this._p = p;
+            this._rateFunctionSource = src_;
+        }
+        public override String ToString()
+        {
+            return "Pattern = " + _name + " : " + _p.ToString() + " - src : " + _rateFunctionSource;
+        }
+    }
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed partial class nfa_tt_entry : IStructuralEquatable, IComparable, IStructuralComparable
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal int _start;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal FSharpOption<Element> _read;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal int _goto;
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        internal FSharpOption<Int32> _toBind;
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
+        public int start
+        {
+            get
+            {
+                return this._start;
+            }
+        }
+        [CompilationMapping(SourceConstructFlags.Field, 1)]
+        public FSharpOption<Element> read
+        {
+            get
+            {
+                return this._read;
+            }
+        }
+        [CompilationMapping(SourceConstructFlags.Field, 2)]
+        public int @goto
+        {
+            get
+            {
+                return this._goto;
+            }
+        }
+        [CompilationMapping(SourceConstructFlags.Field, 3)]
+        public FSharpOption<Int32> to_bind
+        {
+            get
+            {
+                return this._toBind;
+            }
+        }
+        public nfa_tt_entry(int start, FSharpOption<Element> read, int @goto, FSharpOption<Int32> to_bind)
+        {
+            this._start = start;
+            this._read = read;
+            this._goto = @goto;
+            this._toBind = to_bind;
+        }
+        public int CompareTo(nfa_tt_entry obj)
+        {
+            // this is never null inside an instance method, so only the first branch runs; the
+            // other branches mirror the F# record pattern.
+            if (this != null)
+            {
+                return nfa_tt_entry.compareEntries(this, obj, null);
+            }
+            else if (obj != null)
+            {
+                return -1;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+        public int CompareTo(object obj)
+        {
+            // The cast throws InvalidCastException when obj is not an nfa_tt_entry.
+            return this.CompareTo((nfa_tt_entry)obj);
+        }
+        public int CompareTo(object obj, IComparer comp)
+        {
+            nfa_tt_entry other = (nfa_tt_entry)obj;
+            if (this != null)
+            {
+                return nfa_tt_entry.compareEntriesWith(comp, this, obj, other, null);
+            }
+            else if ((nfa_tt_entry)obj != null)
+            {
+                return -1;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+        public int GetHashCode(IEqualityComparer comp)
+        {
+            if (this != null)
+            {
+                int hash = 0;
+                // Fields are mixed in reverse declaration order, each step adding the constant and
+                // a shifted copy of the running hash; arithmetic overflow wraps since the code is
+                // unchecked.
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Int32>>(comp, _toBind) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (_goto + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<Element>>(comp, _read) + ((hash << 6) + (hash >> 2)));
+                hash = -1640531527 + (_start + ((hash << 6) + (hash >> 2)));
+                return hash;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+        /// <summary>
+        /// Uses the generic equality comparer so the hash agrees with Equals(object), which
+        /// compares the same four fields.
+        /// </summary>
+        public sealed override int GetHashCode()
+        {
+            IEqualityComparer mk_hash01 = LanguagePrimitives.GenericEqualityComparer;
+            return this.GetHashCode(mk_hash01);
+        }
+        /// <summary>
+        /// Two entries are equal only when all four fields match; option fields are compared with
+        /// the given comparer, and None equals None.
+        /// </summary>
+        public bool Equals(object obj, IEqualityComparer comp)
+        {
+            if (this != null)
+            {
+                nfa_tt_entry other = obj as nfa_tt_entry;
+                if ((object)other != null)
+                {
+                    if (this._start == other._start)
+                    {
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Element>>(comp, this._read, other._read))
+                        {
+                            if (this._goto == other._goto)
+                            {
+                                return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<Int32>>(comp, this._toBind, other._toBind);
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                return obj == null;
+            }
+        }
+        public override string ToString()
+        {
+            string str_r;
+            if (_read != null)
+            {
+                str_r = _read.Value.ToString();
+            }
+            else
+            {
+                str_r = "";
+            }
+            string str_r1;
+            if (_toBind != null)
+            {
+                str_r1 = _toBind.Value.ToString();
+            }
+            else
+            {
+                str_r1 = "";
+            }
+            // Example: start 0, no read, goto 2, binding 5 prints "[ 0 -  - 2 - 5 ]"; None fields
+            // print as empty.
+            return "[ " + _start.ToString() + " - " + str_r + " - " + _goto.ToString() + " - " + str_r1 + " ]";
+        }
+        public bool Equals(nfa_tt_entry obj)
+        {
+            if (this != null)
+            {
+                if (obj != null)
+                {
+                    if (this._start == obj._start)
+                    {
+                        // ER equality treats NaN as equal to itself, unlike the PER comparison
+                        // used by the operator form.
+                        if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<Element>>(_read, obj._read))
+                        {
+                            if (this._goto == obj._goto)
+                            {
+                                return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpOption<Int32>>(_toBind, obj._toBind);
+                            }
+                            else
+                            {
+                                return false;
+                            }
+                        }
+                        else
+                        {
+                            return false;
+                        }
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                return obj == null;
+            }
+        }
+        public sealed override bool Equals(object obj)
+        {
+            // Any object that is not an nfa_tt_entry, null included, is unequal.
+            nfa_tt_entry other = obj as nfa_tt_entry;
+            if ((object)other != null)
+            {
+                return this.Equals(other);
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+}
