@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Compatibility;
-using Microsoft.FSharp.Math;
 
 namespace LANSALOR
 {
