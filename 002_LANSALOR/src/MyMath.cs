@@ -4,6 +4,13 @@ using Microsoft.FSharp.Core;
 
 namespace LANSALOR {
   public static partial class MyMath {
+    /// <summary>
+    /// A read-only table from arguments to results, as memoize gives it; Dispose empties it.
+    /// </summary>
+    public interface ITable<TArg, TResult> : IDisposable {
+      TResult this[TArg key] { get; }
+    }
+
     [System.Serializable]
     internal sealed class MemoTable<TArg, TResult> : MyMath.ITable<TArg, TResult> {
       public FSharpFunc<TArg, TResult> f;
@@ -109,10 +116,30 @@ namespace LANSALOR {
       return Math.Log(sum) + Math.Log(2.0D) + (0.5D * Math.Log(2.7182818284590451D / 3.1415926535897931D)) + ((z - 0.5D) * Math.Log(((z - 0.5D + 10.900511000000000D) / 2.7182818284590451D)));
     }
 
+    /// <summary>
+    /// n over k through logGamma, rounded to the nearest whole number; 0 when k is outside 0..n.
+    /// </summary>
+    internal static double myBinomial(int n, int k) {
+      if (k < 0 || k > n) {
+        return 0.0D;
+      }
+
+      return Math.Round(Math.Exp(logGamma(n + 1) - logGamma(k + 1) - logGamma(n - k + 1)));
+    }
+
     public static ITable<Tuple<int, int>, double> internalBinomial {
       get {
         return Internals.Helpers.binomialTable;
       }
+    }
+  }
+
+  public static class StaticHelper {
+    /// <summary>
+    /// The ways to pick required[i] of the given number of equal children.
+    /// </summary>
+    public static long compute_combinations(FSharpRef<long[]> required, int i, long occurrences) {
+      return (long)MyMath.internalBinomial[new Tuple<int, int>((int)occurrences, (int)required.contents[i])];
     }
   }
 }
