@@ -104,7 +104,7 @@ namespace LANSALOR {
       long total = 0;
       foreach (Element elem in children) {
         Element current = elem;
-        if (Array.Exists(what, w => w == current.id)) {
+        if (Array.Exists(what, w => w == current.address)) {
           total = total + 1;
         }
       }
@@ -144,7 +144,7 @@ namespace LANSALOR {
       foreach (Element elem in children) {
         // Each element is rebuilt from its id alone, so the copy does not share element objects
         // with the original.
-        copy.children.Add(new Element(elem.id));
+        copy.children.Add(new Element(elem.address));
       }
       return copy;
     }
@@ -170,6 +170,9 @@ namespace LANSALOR {
   [Serializable]
   public partial class LoopingSequence : Sequence, IComparable
   {
+    public LoopingSequence([OptionalArgument] FSharpOption<List<Element>> s, [OptionalArgument] FSharpOption<FSharpOption<Node>> p) : base(s, p) {
+    }
+
     public void putInNormalForm() {
       // One or zero elements already form their own normal form, so rotation is skipped.
       if (children.Count > 1) {
@@ -231,7 +234,7 @@ namespace LANSALOR {
     public override Node Clone() {
       LoopingSequence copy = new LoopingSequence(FSharpOption<List<Element>>.Some(new List<Element>()), FSharpOption<FSharpOption<Node>>.Some(parent));
       foreach (Element elem in children) {
-        copy.children.Add(new Element(elem.id));
+        copy.children.Add(new Element(elem.address));
       }
       return copy;
     }

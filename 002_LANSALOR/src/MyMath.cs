@@ -167,12 +167,12 @@ namespace LANSALOR.Internals {
       foreach (Element element in input) {
         ElementVariable elementVariable = element as ElementVariable;
         if (elementVariable != null) {
-          elementVariables.Add(elementVariable.dg);
+          elementVariables.Add(elementVariable.address);
         }
         else {
           SequenceVariable sequenceVariable = element as SequenceVariable;
           if (sequenceVariable != null) {
-            sequenceVariables.Add(sequenceVariable.dg);
+            sequenceVariables.Add(sequenceVariable.address);
           }
         }
       }
@@ -228,7 +228,7 @@ namespace LANSALOR.Internals {
         ElementVariable elementVariable = e as ElementVariable;
         SequenceVariable sequenceVariable = e as SequenceVariable;
         if (elementVariable != null) {
-          FSharpOption<Node> bound = bindingMap[elementVariable.dg];
+          FSharpOption<Node> bound = bindingMap[elementVariable.address];
           // F# represents None as null, so an unbound variable is kept as is rather than replaced.
           if (bound == null) {
             expanded = FSharpList<Element>.Cons(e, FSharpList<Element>.Empty);
@@ -247,7 +247,7 @@ namespace LANSALOR.Internals {
           }
         }
         else if (sequenceVariable != null) {
-          FSharpOption<Node> bound = bindingMap[sequenceVariable.dg];
+          FSharpOption<Node> bound = bindingMap[sequenceVariable.address];
           if (bound == null) {
             expanded = FSharpList<Element>.Cons(e, FSharpList<Element>.Empty);
           }
@@ -285,7 +285,7 @@ namespace LANSALOR.Internals {
         ElementVariable elementVariable = e as ElementVariable;
         SequenceVariable sequenceVariable = e as SequenceVariable;
         if (elementVariable != null) {
-          FSharpOption<Node> bound = bindingMap[elementVariable.dg];
+          FSharpOption<Node> bound = bindingMap[elementVariable.address];
           if (bound == null) {
             expanded = FSharpList<Element>.Cons(e, FSharpList<Element>.Empty);
           }
@@ -299,7 +299,7 @@ namespace LANSALOR.Internals {
           }
         }
         else if (sequenceVariable != null) {
-          FSharpOption<Node> bound = bindingMap[sequenceVariable.dg];
+          FSharpOption<Node> bound = bindingMap[sequenceVariable.address];
           if (bound == null) {
             expanded = FSharpList<Element>.Cons(e, FSharpList<Element>.Empty);
           }
@@ -391,7 +391,7 @@ namespace LANSALOR.Internals {
         long available = 0L;
         // A node missing from the compartment counts as zero available, so the rule cannot fire;
         // the output slots for it stay untouched.
-        if (compartment.dj.TryGetValue(node, out available)) {
+        if (compartment.children.TryGetValue(node, out available)) {
           if (available < required) {
             return false;
           }
@@ -449,7 +449,7 @@ namespace LANSALOR.Internals {
       }
     }
 
-    class AddCountAtId : FSharpFunc<Element, Unit> {
+    internal class AddCountAtId : FSharpFunc<Element, Unit> {
       public long[] output;
       public KeyValuePair<Node, long> keyVal;
       internal AddCountAtId(long[] output, KeyValuePair<Node, long> keyVal) {
@@ -458,9 +458,9 @@ namespace LANSALOR.Internals {
       }
 
       public override Unit Invoke(Element el) {
-        // Adds the pair's count at the index given by the element's dg, so output must be sized to
-        // cover every such id.
-        output[el.dg] = output[el.dg] + keyVal.Value;
+        // Adds the pair's count at the index given by the element's address, so output must be sized
+        // to cover every such id.
+        output[el.address] = output[el.address] + keyVal.Value;
         return null;
       }
     }
@@ -474,7 +474,7 @@ namespace LANSALOR.Internals {
       }
 
       public override Unit Invoke(Element el) {
-        output[el.dg] = output[el.dg] + keyVal.Value;
+        output[el.address] = output[el.address] + keyVal.Value;
         return null;
       }
     }
@@ -500,7 +500,7 @@ namespace LANSALOR.Internals {
 
       public override bool Invoke(KeyValuePair<Node, long> keyVal) {
         long count = 0L;
-        if (compartment.dj.TryGetValue(keyVal.Key, out count)) {
+        if (compartment.children.TryGetValue(keyVal.Key, out count)) {
           return count == keyVal.Value;
         }
         else {
@@ -530,7 +530,7 @@ namespace LANSALOR.Internals {
       }
 
       public override bool Invoke(int i) {
-        return i == element.dg;
+        return i == element.address;
       }
     }
 
@@ -559,7 +559,7 @@ namespace LANSALOR.Internals {
       public override int Invoke(int output, Element child) {
         // Order-sensitive fold over child ids; swapping two children normally changes the hash.
         // Multiplication may overflow and wrap, which is fine for a hash.
-        return (output * 70) + child.dg;
+        return (output * 70) + child.address;
       }
     }
 
@@ -603,7 +603,7 @@ namespace LANSALOR.Internals {
       public override int Invoke(int output, Element child) {
         // Uses 71 rather than the 70 of SequenceHash, so a looping sequence and a plain sequence
         // with the same children usually hash differently.
-        return (output * 71) + child.dg;
+        return (output * 71) + child.address;
       }
     }
 

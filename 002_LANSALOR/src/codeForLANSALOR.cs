@@ -87,8 +87,8 @@ namespace LANSALOR
                 LANSALOR.Loop l = z;
                 // Both casts assume instantiating a looping sequence yields a LoopingSequence and
                 // a compartment yields a Compartment; other shapes throw InvalidCastException.
-                LANSALOR.LoopingSequence newLS = (LANSALOR.LoopingSequence)instantiateNode(l.loopingSequence, b);
-                LANSALOR.Compartment newC = (LANSALOR.Compartment)instantiateNode(l.compartment, b);
+                LANSALOR.LoopingSequence newLS = (LANSALOR.LoopingSequence)instantiateNode(l.membrane, b);
+                LANSALOR.Compartment newC = (LANSALOR.Compartment)instantiateNode(l.content, b);
                 // Splicing can change the element order of the loop, so it is normalised before
                 // the Loop is built.
                 newLS.putInNormalForm();
@@ -177,6 +177,18 @@ namespace LANSALOR
             return (addr).ToString();
         }
         /// <summary>
+        /// The element's name in the table, or an empty string when the table lacks its address.
+        /// </summary>
+        public virtual String ToString(SymbolTable s)
+        {
+            FSharpOption<String> x = s.get(addr);
+            if (x != null)
+            {
+                return x.Value;
+            }
+            return "";
+        }
+        /// <summary>
         /// Equality looks only at the address, so a ConstantElement and an ElementVariable with the
         /// same address are equal.
         /// </summary>
@@ -189,6 +201,13 @@ namespace LANSALOR
                 return (addr == s.addr);
             }
             return false;
+        }
+        /// <summary>
+        /// The hash is the address, consistent with Equals, which compares addresses only.
+        /// </summary>
+        public override System.Int32 GetHashCode()
+        {
+            return addr;
         }
         int IComparable.CompareTo(object y)
         {
@@ -228,7 +247,7 @@ namespace LANSALOR
         /// An address missing from the symbol table prints as an empty string rather than falling
         /// back to the number.
         /// </summary>
-        public String ToString(SymbolTable s)
+        public override String ToString(SymbolTable s)
         {
             FSharpOption<String> x = s.get(addr);
             if (x != null)
@@ -252,7 +271,7 @@ namespace LANSALOR
             return ("$s:" + (addr).ToString());
         }
 
-        public String ToString(SymbolTable s)
+        public override String ToString(SymbolTable s)
         {
             FSharpOption<String> x = s.get(addr);
             if (x != null)
