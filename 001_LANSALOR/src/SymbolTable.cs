@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Collections;
 
 namespace LANSALOR
 
@@ -71,6 +72,19 @@ namespace LANSALOR
 
             return null;
 
+        }
+
+
+
+        /// <summary>
+        /// Each name in the table mapped to its id, the id inverse_get gives.
+        /// </summary>
+        public FSharpMap<string, int> vtci
+        {
+            get
+            {
+                return MapModule.OfSeq(inverse_table.Select(kv => Tuple.Create(kv.Key, kv.Value - 1)));
+            }
         }
 
 

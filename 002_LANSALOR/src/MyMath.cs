@@ -646,8 +646,8 @@ namespace LANSALOR.Internals {
       }
 
       public override bool Invoke(Rule r) {
-        Tuple<List<int>, List<int>, List<int>> dtVariables = r.dt.getVariables();
-        Tuple<List<int>, List<int>, List<int>> dsVariables = r.ds.getVariables();
+        Tuple<List<int>, List<int>, List<int>> dtVariables = r.right.getVariables();
+        Tuple<List<int>, List<int>, List<int>> dsVariables = r.left.getVariables();
         bool covered;
         // A rule is accepted only when each of the three variable lists of the target is a subset
         // of the matching list of the source, so the right-hand side introduces no unbound

@@ -91,6 +91,13 @@ namespace LANSALOR
         {
             return ArrayModule.ForAll<Rule>(FSharpFunc<Rule, bool>.FromConverter(r => Model.isWellFormedRule(r)), rs);
         }
+        /// <summary>
+        /// A rule is well formed when its right side has no variable that its left side lacks.
+        /// </summary>
+        public static bool isWellFormedRule(Rule r)
+        {
+            return new Internals.Helpers.RuleVariablesCovered().Invoke(r);
+        }
         public override string ToString()
         {
             StringBuilder cs = new StringBuilder();
