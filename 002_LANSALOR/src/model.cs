@@ -140,6 +140,22 @@ namespace LANSALOR
             }
             this.bind = converted;
         }
+        /// <summary>
+        /// None stays None; a list of element ids becomes a sequence of those elements, in order.
+        /// </summary>
+        public static FSharpOption<Node> optionToNode(FSharpOption<FSharpList<Int32>> o)
+        {
+            if (o == null)
+            {
+                return null;
+            }
+            System.Collections.Generic.List<Element> elements = new System.Collections.Generic.List<Element>();
+            foreach (int id in o.Value)
+            {
+                elements.Add(new ConstantElement(id));
+            }
+            return FSharpOption<Node>.Some(new Sequence(FSharpOption<System.Collections.Generic.List<Element>>.Some(elements), null));
+        }
         public int Length
         {
             get
@@ -338,6 +354,34 @@ namespace LANSALOR
                 }
             }
         }
+        /// <summary>
+        /// Every vector that mergeBindings gives for a vector of l1 with one of l2, in order; None
+        /// when no pair merges.
+        /// </summary>
+        public static FSharpOption<FSharpList<bindings>> mergeBindingsList(FSharpList<bindings> l1, FSharpList<bindings> l2)
+        {
+            System.Collections.Generic.List<bindings> merged = new System.Collections.Generic.List<bindings>();
+            foreach (bindings b1 in l1)
+            {
+                foreach (bindings b2 in l2)
+                {
+                    FSharpOption<bindings> m = mergeBindings(b1, b2);
+                    if (m != null)
+                    {
+                        merged.Add(m.Value);
+                    }
+                }
+            }
+            if (merged.Count == 0)
+            {
+                return null;
+            }
+            return FSharpOption<FSharpList<bindings>>.Some(ListModule.OfSeq<bindings>(merged));
+        }
+        public static void appendBinding(StringBuilder str, int i, FSharpOption<Node> e)
+        {
+            new Internals.Helpers.AppendBinding(str).Invoke(i, e);
+        }
         public override string ToString()
         {
             StringBuilder str = new StringBuilder("[");
@@ -460,6 +504,42 @@ namespace LANSALOR
             {
                 return 0;
             }
+        }
+        /// <summary>
+        /// Orders two entries as an F# record: by start, then read, then goto, then to_bind, None
+        /// before Some. A null comparer means F#'s generic comparer.
+        /// </summary>
+        internal static int compareEntries(nfa_tt_entry a, nfa_tt_entry b, IComparer comp)
+        {
+            if ((object)b == null)
+            {
+                return 1;
+            }
+            if (comp == null)
+            {
+                comp = LanguagePrimitives.GenericComparer;
+            }
+            int c = a._start.CompareTo(b._start);
+            if (c == 0)
+            {
+                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<Element>>(comp, a._read, b._read);
+            }
+            if (c == 0)
+            {
+                c = a._goto.CompareTo(b._goto);
+            }
+            if (c == 0)
+            {
+                c = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<Int32>>(comp, a._toBind, b._toBind);
+            }
+            return c;
+        }
+        /// <summary>
+        /// compareEntries with the comparer given, or with fallback where that is null.
+        /// </summary>
+        internal static int compareEntriesWith(IComparer comp, nfa_tt_entry a, object obj, nfa_tt_entry b, IComparer fallback)
+        {
+            return compareEntries(a, b, comp ?? fallback);
         }
         public int CompareTo(object obj)
         {
