@@ -25,7 +25,7 @@ namespace Launcher
             Application.SetCompatibleTextRenderingDefault(false);
             Ready = false;
             MonoRuntimeType = Type.GetType("Mono.Runtime");
-            if (Client.t != null)
+            if (MonoRuntimeType != null)
             {
                 Client.mono = true;
             }
