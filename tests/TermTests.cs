@@ -49,6 +49,9 @@ public class TermTests
             symbols.add(name);
         }
         Assert.Equal("2*a.b |  loop( c.d ) [ e | $t:x ] ", term.ToString(symbols));
+        symbols.remove("a");
+        Assert.Equal(0, symbols.add("z"));
+        Assert.Equal("2*z.b |  loop( c.d ) [ e | $t:x ] ", term.ToString(symbols));
     }
 
     [Fact]

@@ -103,18 +103,27 @@ namespace LANSALOR
 
 
 
-            // The new id is the current count. After a remove, that id can already be taken, and
-            // then Dictionary.Add throws.
-            table.Add(table.Count, elem);
+            // The new id is the current count. After a remove, that id can already be taken; then
+            // the lowest id that a remove freed is taken instead, so the ids stay below the count.
+            int id = table.Count;
 
-            // inverse_table stores id + 1, so this runs after the table.Add and reads the
-            // already-incremented count. For a fresh table, "a" goes in as table[0] and
+            if (table.ContainsKey(id))
+
+                id = 0;
+
+            while (table.ContainsKey(id))
+
+                id++;
+
+            table.Add(id, elem);
+
+            // inverse_table stores id + 1. For a fresh table, "a" goes in as table[0] and
             // inverse_table["a"] = 1.
-            inverse_table.Add(elem, table.Count);
+            inverse_table.Add(elem, id + 1);
 
 
 
-            return table.Count - 1;
+            return id;
 
         }
 
