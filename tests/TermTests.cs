@@ -64,6 +64,8 @@ public class TermTests
         Assert.Equal(new[] { 6, 6 }, variables.Item3);
         Assert.Equal(new long[] { 6, 0, 0, 0, 0, 2, 0 }, term.getConcentrations(7));
         Assert.NotEqual(term, Comp((LoopOf(new Element[] { new SequenceVariable(5) }, Comp((Seq(C(0)), 3))), 2), (new TermVariable(6), 1)));
+        Assert.Equal("2*loop($s:5)[3*0] | 2*$t:6", term.Clone().ToString());
+        Assert.False(((Sequence)Seq(C(0), new ElementVariable(5)).Clone()).isGround());
     }
 
     [Fact]

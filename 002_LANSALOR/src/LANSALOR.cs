@@ -142,9 +142,9 @@ namespace LANSALOR {
       // The copy keeps the same parent as the original; it is not attached to a new one.
       Sequence copy = new Sequence(FSharpOption<List<Element>>.Some(new List<Element>()), FSharpOption<FSharpOption<Node>>.Some(parent));
       foreach (Element elem in children) {
-        // Each element is rebuilt from its id alone, so the copy does not share element objects
+        // Each element is rebuilt from its kind and id, so the copy does not share element objects
         // with the original.
-        copy.children.Add(new Element(elem.address));
+        copy.children.Add((Element)Activator.CreateInstance(elem.GetType(), elem.address));
       }
       return copy;
     }
@@ -234,7 +234,7 @@ namespace LANSALOR {
     public override Node Clone() {
       LoopingSequence copy = new LoopingSequence(FSharpOption<List<Element>>.Some(new List<Element>()), FSharpOption<FSharpOption<Node>>.Some(parent));
       foreach (Element elem in children) {
-        copy.children.Add(new Element(elem.address));
+        copy.children.Add((Element)Activator.CreateInstance(elem.GetType(), elem.address));
       }
       return copy;
     }
