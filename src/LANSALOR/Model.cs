@@ -59,14 +59,14 @@ namespace LANSALOR
         }
         public Model(Rule[] r, Pattern[] p, Compartment t, SymbolTable s, FSharpSet<Int32> vars, FSharpSet<String> exclude)
         {
-            // Turns excluded names into variable ids through s.vtci; names absent from that map
-            // are dropped without error.
+            // Turns excluded names into variable ids through s.idsByName; names absent from that
+            // map are dropped without error.
             FSharpSet<Int32> patExclude = SetModule.Map<FSharpOption<Int32>, Int32>(
                 FSharpFunc<FSharpOption<Int32>, Int32>.FromConverter(o => o.Value),
                 SetModule.Filter<FSharpOption<Int32>>(
                     FSharpFunc<FSharpOption<Int32>, bool>.FromConverter(o => o != null),
                     SetModule.Map<String, FSharpOption<Int32>>(
-                        FSharpFunc<String, FSharpOption<Int32>>.FromConverter(str => MapModule.TryFind(str, s.vtci)),
+                        FSharpFunc<String, FSharpOption<Int32>>.FromConverter(str => MapModule.TryFind(str, s.idsByName)),
                         exclude)));
             this._rules = r;
             this.term = t;
@@ -109,8 +109,8 @@ namespace LANSALOR
             StringBuilder pat = new StringBuilder();
             for (int i = 0; i < _patterns.Length; i = i + 1)
             {
-                Pattern r = _patterns[i];
-                pat.Append("\n" + r.ToString());
+                Pattern p = _patterns[i];
+                pat.Append("\n" + p.ToString());
             }
             // The header text is printed exactly as written here; other code may match on this
             // output.
@@ -636,27 +636,27 @@ namespace LANSALOR
         }
         public override string ToString()
         {
-            string str_r;
+            string readText;
             if (_read != null)
             {
-                str_r = _read.Value.ToString();
+                readText = _read.Value.ToString();
             }
             else
             {
-                str_r = "";
+                readText = "";
             }
-            string str_r1;
+            string toBindText;
             if (_toBind != null)
             {
-                str_r1 = _toBind.Value.ToString();
+                toBindText = _toBind.Value.ToString();
             }
             else
             {
-                str_r1 = "";
+                toBindText = "";
             }
             // Example: start 0, no read, goto 2, binding 5 prints "[ 0 -  - 2 - 5 ]"; None fields
             // print as empty.
-            return "[ " + _start.ToString() + " - " + str_r + " - " + _goto.ToString() + " - " + str_r1 + " ]";
+            return "[ " + _start.ToString() + " - " + readText + " - " + _goto.ToString() + " - " + toBindText + " ]";
         }
         public bool Equals(nfa_tt_entry obj)
         {

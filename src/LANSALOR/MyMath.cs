@@ -426,8 +426,8 @@ namespace LANSALOR.Internals {
         this.required_occurrence_number_vector = required_occurrence_number_vector;
       }
 
-      public override long Invoke(int i, long occorrences) {
-        return StaticHelper.compute_combinations(required_occurrence_number_vector, i, occorrences);
+      public override long Invoke(int i, long occurrences) {
+        return StaticHelper.compute_combinations(required_occurrence_number_vector, i, occurrences);
       }
     }
 
@@ -646,21 +646,21 @@ namespace LANSALOR.Internals {
       }
 
       public override bool Invoke(Rule r) {
-        Tuple<List<int>, List<int>, List<int>> dtVariables = r.right.getVariables();
-        Tuple<List<int>, List<int>, List<int>> dsVariables = r.left.getVariables();
+        Tuple<List<int>, List<int>, List<int>> rightVariables = r.right.getVariables();
+        Tuple<List<int>, List<int>, List<int>> leftVariables = r.left.getVariables();
         bool covered;
         // A rule is accepted only when each of the three variable lists of the target is a subset
         // of the matching list of the source, so the right-hand side introduces no unbound
         // variable.
-        if (new FSharpSet<int>(dtVariables.Item1).IsSubsetOf(new FSharpSet<int>(dsVariables.Item1))) {
-          covered = new FSharpSet<int>(dtVariables.Item2).IsSubsetOf(new FSharpSet<int>(dsVariables.Item2));
+        if (new FSharpSet<int>(rightVariables.Item1).IsSubsetOf(new FSharpSet<int>(leftVariables.Item1))) {
+          covered = new FSharpSet<int>(rightVariables.Item2).IsSubsetOf(new FSharpSet<int>(leftVariables.Item2));
         }
         else {
           covered = false;
         }
 
         if (covered) {
-          return new FSharpSet<int>(dtVariables.Item3).IsSubsetOf(new FSharpSet<int>(dsVariables.Item3));
+          return new FSharpSet<int>(rightVariables.Item3).IsSubsetOf(new FSharpSet<int>(leftVariables.Item3));
         }
         else {
           return false;

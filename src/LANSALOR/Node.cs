@@ -14,7 +14,7 @@ namespace LANSALOR
         public FSharpOption<Node> parent;
         public abstract System.Int64 Size
         { get; }
-        public abstract String ToString(SymbolTable p0);
+        public abstract String ToString(SymbolTable s);
         public abstract Node Clone();
         protected Node()
         {

@@ -79,7 +79,7 @@ namespace LANSALOR
         /// <summary>
         /// Each name in the table mapped to its id, the id inverse_get gives.
         /// </summary>
-        public FSharpMap<string, int> vtci
+        public FSharpMap<string, int> idsByName
         {
             get
             {
@@ -190,9 +190,9 @@ namespace SymbolLookup
                 this.Symbols = s;
             }
 
-            public override string Invoke(string ide)
+            public override string Invoke(string name)
             {
-                var v2 = Symbols.inverse_get(ide);
+                var v2 = Symbols.inverse_get(name);
 
                 // Casting to object makes this a plain reference check for None. An unknown symbol
                 // turns into the text "-1".
