@@ -17,7 +17,7 @@ namespace LANSALOR {
 
     public Compartment([OptionalArgument] FSharpOption<FSharpOption<Node>> p) {
       children = new Dictionary<Node, long>(new Helpers.NodeComparer());
-      if ((object)p != null) {
+      if (p != null) {
         parent = p.Value;
       }
       else {

@@ -13,13 +13,13 @@ namespace LANSALOR {
     public List<Element> children;
 
     public Sequence([OptionalArgument] FSharpOption<List<Element>> s, [OptionalArgument] FSharpOption<FSharpOption<Node>> p) {
-      if ((object)s != null) {
+      if (s != null) {
         children = s.Value;
       }
       else {
         children = new List<Element>();
       }
-      if ((object)p != null) {
+      if (p != null) {
         parent = p.Value;
       }
       else {
@@ -103,8 +103,7 @@ namespace LANSALOR {
     public long count(int[] what) {
       long total = 0;
       foreach (Element elem in children) {
-        Element current = elem;
-        if (Array.Exists(what, w => w == current.address)) {
+        if (Array.Exists(what, w => w == elem.address)) {
           total = total + 1;
         }
       }
@@ -269,8 +268,8 @@ namespace LANSALOR {
       membraneSequence = new LoopingSequence(FSharpOption<List<Element>>.Some(new List<Element>()), null);
       // The content starts with no parent and is reparented to this loop below, together with the
       // membrane.
-      contentCompartment = new Compartment(FSharpOption<FSharpOption<Node>>.Some((FSharpOption<Node>)null));
-      if ((object)p != null) {
+      contentCompartment = new Compartment(FSharpOption<FSharpOption<Node>>.Some(null));
+      if (p != null) {
         parent = p.Value;
       }
       else {
@@ -286,7 +285,7 @@ namespace LANSALOR {
       seq.putInNormalForm();
       membraneSequence = seq;
       contentCompartment = cont;
-      if ((object)p != null) {
+      if (p != null) {
         parent = p.Value;
       }
       else {
@@ -389,8 +388,8 @@ namespace LANSALOR {
 
     public Rule() {
       ruleName = "";
-      leftSide = new Compartment(FSharpOption<FSharpOption<Node>>.Some((FSharpOption<Node>)null));
-      rightSide = new Compartment(FSharpOption<FSharpOption<Node>>.Some((FSharpOption<Node>)null));
+      leftSide = new Compartment(FSharpOption<FSharpOption<Node>>.Some(null));
+      rightSide = new Compartment(FSharpOption<FSharpOption<Node>>.Some(null));
       lhs_var_count = 0;
       lhs_size = 0;
       rhs_var_count = 0;
@@ -457,7 +456,7 @@ namespace LANSALOR {
       if (use_interpreted_rate_function) {
         // The state is boxed and handed to the compiled expression. Constant rates ignore the
         // state completely.
-        return evaluator.evalRateFunction((object)state);
+        return evaluator.evalRateFunction(state);
       }
       return constant_rate;
     }

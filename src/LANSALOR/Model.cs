@@ -182,8 +182,7 @@ namespace LANSALOR
             {
                 if (i < bind.Length)
                 {
-                    FSharpOption<Node>[] arg0 = bind;
-                    arg0[i] = value;
+                    bind[i] = value;
                 }
                 else
                 {
@@ -333,8 +332,7 @@ namespace LANSALOR
                         FSharpOption<FSharpList<bindings>> next;
                         if (final != null)
                         {
-                            FSharpList<bindings> y = final.Value;
-                            FSharpOption<FSharpList<bindings>> merged = mergeBindingsList(y, bla[index]);
+                            FSharpOption<FSharpList<bindings>> merged = mergeBindingsList(final.Value, bla[index]);
                             if (merged != null)
                             {
                                 next = FSharpOption<FSharpList<bindings>>.Some(merged.Value);
@@ -427,10 +425,9 @@ namespace LANSALOR
         {
             // An empty rate source becomes "1", so a pattern with no rate function gets a constant
             // rate; a null source throws here.
-            String src_ = (src.Length == 0) ? ("1") : (src);
             this._name = name;
             this._p = p;
-            this._rateFunctionSource = src_;
+            this._rateFunctionSource = (src.Length == 0) ? "1" : src;
         }
         public override String ToString()
         {
@@ -511,7 +508,7 @@ namespace LANSALOR
         /// </summary>
         internal static int compareEntries(nfa_tt_entry a, nfa_tt_entry b, IComparer comp)
         {
-            if ((object)b == null)
+            if (b == null)
             {
                 return 1;
             }
@@ -553,7 +550,7 @@ namespace LANSALOR
             {
                 return nfa_tt_entry.compareEntriesWith(comp, this, obj, other, null);
             }
-            else if ((nfa_tt_entry)obj != null)
+            else if (other != null)
             {
                 return -1;
             }
@@ -587,8 +584,7 @@ namespace LANSALOR
         /// </summary>
         public sealed override int GetHashCode()
         {
-            IEqualityComparer mk_hash01 = LanguagePrimitives.GenericEqualityComparer;
-            return this.GetHashCode(mk_hash01);
+            return this.GetHashCode(LanguagePrimitives.GenericEqualityComparer);
         }
         /// <summary>
         /// Two entries are equal only when all four fields match; option fields are compared with
@@ -599,7 +595,7 @@ namespace LANSALOR
             if (this != null)
             {
                 nfa_tt_entry other = obj as nfa_tt_entry;
-                if ((object)other != null)
+                if (other != null)
                 {
                     if (this._start == other._start)
                     {
@@ -703,7 +699,7 @@ namespace LANSALOR
         {
             // Any object that is not an nfa_tt_entry, null included, is unequal.
             nfa_tt_entry other = obj as nfa_tt_entry;
-            if ((object)other != null)
+            if (other != null)
             {
                 return this.Equals(other);
             }

@@ -107,7 +107,7 @@ namespace LANSALOR {
       // Sums the series terms for k = 1..10, each over (z + k - 1); the loop bound must match the
       // eleven entries of gammaCoefficients.
       for (;k < 11;k = k + 1) {
-        sum = sum + (Gamma_dk[k] / ((z + ((double)(k - 1)))));
+        sum = sum + (Gamma_dk[k] / (z + (k - 1)));
       }
 
       // Closes the Lanczos-style approximation: adds log 2 and half of log(e/pi), then (z - 0.5)

@@ -25,10 +25,9 @@ namespace LANSALOR
             // Instantiation dispatches on the runtime type, testing LoopingSequence before
             // Sequence; if LoopingSequence derives from Sequence, swapping these tests would
             // rebuild looping sequences as plain sequences.
-            LANSALOR.LoopingSequence x = ((object)n) as LANSALOR.LoopingSequence;
-            if (x != null)
+            LANSALOR.LoopingSequence ls = n as LANSALOR.LoopingSequence;
+            if (ls != null)
             {
-                LANSALOR.LoopingSequence ls = x;
                 List<LANSALOR.Element> children = new List<LANSALOR.Element>();
                 ResizeArrayModule.iter<LANSALOR.Element>(FSharpFunc<LANSALOR.Element, Unit>.FromConverter(delegate(Element e)
                 {
@@ -36,12 +35,12 @@ namespace LANSALOR
                     // inserted one by one, so binding it to an empty sequence removes it entirely.
                     if (e is SequenceVariable)
                     {
-                        FSharpOption<Node> x2 = b[e.addr];
+                        FSharpOption<Node> bound = b[e.addr];
                         // An unbound sequence variable, or one bound to something other than a
                         // Sequence, is dropped silently rather than kept or reported.
-                        if (x2 != null)
+                        if (bound != null)
                         {
-                            LANSALOR.Sequence s = x2.Value as LANSALOR.Sequence;
+                            LANSALOR.Sequence s = bound.Value as LANSALOR.Sequence;
                             if (s != null)
                             {
                                 children.AddRange(s.children);
@@ -56,19 +55,18 @@ namespace LANSALOR
                 // being built as parent.
                 return new LANSALOR.LoopingSequence(l, FSharpOption<FSharpOption<Node>>.Some(ls.parent));
             }
-            LANSALOR.Sequence y = ((object)n) as LANSALOR.Sequence;
-            if (y != null)
+            LANSALOR.Sequence seq = n as LANSALOR.Sequence;
+            if (seq != null)
             {
-                LANSALOR.Sequence s = y;
                 List<LANSALOR.Element> children = new List<LANSALOR.Element>();
                 ResizeArrayModule.iter<LANSALOR.Element>(FSharpFunc<LANSALOR.Element, Unit>.FromConverter(delegate(Element e)
                 {
                     if (e is SequenceVariable)
                     {
-                        FSharpOption<Node> x2 = b[e.addr];
-                        if (x2 != null)
+                        FSharpOption<Node> bound = b[e.addr];
+                        if (bound != null)
                         {
-                            LANSALOR.Sequence s2 = x2.Value as LANSALOR.Sequence;
+                            LANSALOR.Sequence s2 = bound.Value as LANSALOR.Sequence;
                             if (s2 != null)
                             {
                                 children.AddRange(s2.children);
@@ -77,32 +75,29 @@ namespace LANSALOR
                     }
                     else children.Add(e);
                     return null;
-                }), s.children);
+                }), seq.children);
                 FSharpOption<List<LANSALOR.Element>> l = FSharpOption<List<LANSALOR.Element>>.Some(children);
-                return new LANSALOR.Sequence(l, FSharpOption<FSharpOption<Node>>.Some(s.parent));
+                return new LANSALOR.Sequence(l, FSharpOption<FSharpOption<Node>>.Some(seq.parent));
             }
-            LANSALOR.Loop z = ((object)n) as LANSALOR.Loop;
-            if (z != null)
+            LANSALOR.Loop loop = n as LANSALOR.Loop;
+            if (loop != null)
             {
-                LANSALOR.Loop l = z;
                 // Both casts assume instantiating a looping sequence yields a LoopingSequence and
                 // a compartment yields a Compartment; other shapes throw InvalidCastException.
-                LANSALOR.LoopingSequence newLS = (LANSALOR.LoopingSequence)instantiateNode(l.membrane, b);
-                LANSALOR.Compartment newC = (LANSALOR.Compartment)instantiateNode(l.content, b);
+                LANSALOR.LoopingSequence newLS = (LANSALOR.LoopingSequence)instantiateNode(loop.membrane, b);
+                LANSALOR.Compartment newC = (LANSALOR.Compartment)instantiateNode(loop.content, b);
                 // Splicing can change the element order of the loop, so it is normalised before
                 // the Loop is built.
                 newLS.putInNormalForm();
 
-                return new LANSALOR.Loop(newLS, newC, FSharpOption<FSharpOption<Node>>.Some(l.parent));
+                return new LANSALOR.Loop(newLS, newC, FSharpOption<FSharpOption<Node>>.Some(loop.parent));
             }
-            LANSALOR.Compartment c = ((object)n) as LANSALOR.Compartment;
-            if (c != null)
+            LANSALOR.Compartment comp = n as LANSALOR.Compartment;
+            if (comp != null)
             {
-                LANSALOR.Compartment comp = c;
-
                 // The rebuilt compartment starts without a parent, unlike the sequence and loop
                 // cases, which copy theirs.
-                LANSALOR.Compartment newC = new LANSALOR.Compartment(FSharpOption<FSharpOption<Node>>.Some((FSharpOption<Node>)null));
+                LANSALOR.Compartment newC = new LANSALOR.Compartment(FSharpOption<FSharpOption<Node>>.Some(null));
 
                 //Iterate
                 foreach (KeyValuePair<Node, long> nodePair in comp.children)
@@ -113,12 +108,12 @@ namespace LANSALOR
                     if (node is LANSALOR.TermVariable)
                     {
                         LANSALOR.TermVariable tv = (LANSALOR.TermVariable)node;
-                        FSharpOption<Node> x2 = b[tv.addr];
-                        if (x2 != null)
+                        FSharpOption<Node> bound = b[tv.addr];
+                        if (bound != null)
                         {
                             // The bound node is added without cloning, so the same instance can
                             // appear in several instantiated terms.
-                            newC.AddChild(new Tuple<LANSALOR.Node, long, bool>(x2.Value, nodePair.Value, true));
+                            newC.AddChild(new Tuple<LANSALOR.Node, long, bool>(bound.Value, nodePair.Value, true));
                         }
                     }
                     else
@@ -323,7 +318,7 @@ namespace LANSALOR
         {
             get
             {
-                return (System.Int64)(1);
+                return 1;
             }
         }
 

@@ -141,9 +141,9 @@ namespace LANSALOR
 
             {
 
-                var trash = inverse_table.Remove(elem);
+                inverse_table.Remove(elem);
 
-                trash = table.Remove(i - 1);
+                table.Remove(i - 1);
 
             }
 
@@ -192,16 +192,13 @@ namespace SymbolLookup
 
             public override string Invoke(string name)
             {
-                var v2 = Symbols.inverse_get(name);
+                FSharpOption<int> id = Symbols.inverse_get(name);
 
-                // Casting to object makes this a plain reference check for None. An unknown symbol
-                // turns into the text "-1".
-                if ((object)v2 == null)
+                // An unknown symbol turns into the text "-1".
+                if (id == null)
                     return "-1";
 
-                int v3 = v2.Value;
-
-                return (v3).ToString();
+                return id.Value.ToString();
             }
         }
     }
