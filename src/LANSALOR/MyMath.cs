@@ -104,16 +104,16 @@ namespace LANSALOR {
     internal static double logGamma(double z) {
       double sum = Gamma_dk[0];
       int k = 1;
-      // Sums the series terms for k = 1..10, each over (z + k - 1); the loop bound must match the
-      // eleven entries of gammaCoefficients.
-      for (;k < 11;k = k + 1) {
+      // Sums the series terms for k = 1..10, each over (z + k - 1): one term for each entry of
+      // gammaCoefficients after the first.
+      for (;k < Gamma_dk.Length;k = k + 1) {
         sum = sum + (Gamma_dk[k] / (z + (k - 1)));
       }
 
       // Closes the Lanczos-style approximation: adds log 2 and half of log(e/pi), then (z - 0.5)
       // times log((z - 0.5 + 10.900511) / e). Coefficients and the 10.900511 shift belong
       // together, so changing one means replacing the whole set.
-      return Math.Log(sum) + Math.Log(2.0D) + (0.5D * Math.Log(2.7182818284590451D / 3.1415926535897931D)) + ((z - 0.5D) * Math.Log(((z - 0.5D + 10.900511000000000D) / 2.7182818284590451D)));
+      return Math.Log(sum) + Math.Log(2.0D) + (0.5D * Math.Log(Math.E / Math.PI)) + ((z - 0.5D) * Math.Log(((z - 0.5D + 10.900511000000000D) / Math.E)));
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace Launcher
             {
                 // The splash is shown only outside Mono, and closed once the session has been
                 // built.
-                SplashForm.StartSplash(0, Color.FromArgb(0x80, 0x80, 0x80));
+                SplashForm.StartSplash(0, Color.Gray);
             }
             Session = new Client.ClientSession();
             if (!Client.mono)
